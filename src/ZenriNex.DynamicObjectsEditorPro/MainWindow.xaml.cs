@@ -99,7 +99,6 @@ namespace ZenriNex.DynamicObjectsEditorPro
             {
                 case State.Idle:
                 case State.LoadError:
-                case State.SaveError:
                 case State.Closed:
                     if (_fileLocation != String.Empty)
                         _fileLocation = String.Empty;
@@ -165,6 +164,13 @@ namespace ZenriNex.DynamicObjectsEditorPro
                     progressBar.Visibility = System.Windows.Visibility.Visible;
 
                     Title = Properties.Resources.MainWindowTitle + " — " + Properties.Resources.ProgressSaving;
+
+                    break;
+
+                case State.SaveError:
+                    // Back to editing, so that the unsaved edits can be saved again
+                    UIStateChanged(_fileLocation == String.Empty ? State.NewFile : State.Loaded);
+                    _savedFile = false;
 
                     break;
 
@@ -335,6 +341,8 @@ namespace ZenriNex.DynamicObjectsEditorPro
 
         private void Load(String fromLocation)
         {
+            if (_backgroundWorkerLoad.IsBusy || _backgroundWorkerSave.IsBusy)
+                return;
 
             if (_loadedFile)
                 RemoveInstance();
@@ -356,7 +364,7 @@ namespace ZenriNex.DynamicObjectsEditorPro
                 return;
             }
 
-            using (BinaryReader reader = new BinaryReader(new FileStream(fileName, FileMode.Open, FileAccess.ReadWrite)))
+            using (BinaryReader reader = new BinaryReader(new FileStream(fileName, FileMode.Open, FileAccess.Read)))
             {
                 int version = reader.ReadInt32();
                 if (version != 0x504D4944)
@@ -430,6 +438,9 @@ namespace ZenriNex.DynamicObjectsEditorPro
 
         private void Save(String toLocation)
         {
+            if (_backgroundWorkerLoad.IsBusy || _backgroundWorkerSave.IsBusy)
+                return;
+
             UIStateChanged(State.Saving);
             _backgroundWorkerSave.RunWorkerAsync(toLocation);
         }
@@ -438,7 +449,7 @@ namespace ZenriNex.DynamicObjectsEditorPro
         {
             String fileName = (String)e.Argument;
 
-            using (BinaryWriter writer = new BinaryWriter(new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite)))
+            using (BinaryWriter writer = new BinaryWriter(new MemoryStream()))
             {
                 int version = 0x504D4944;
                 writer.Write(version);
@@ -451,9 +462,9 @@ namespace ZenriNex.DynamicObjectsEditorPro
                 {
                     if (worker.CancellationPending)
                     {
-                        // Cancelling the task
+                        // Cancelling the task, the file is left as it was
                         e.Cancel = true;
-                        break;
+                        return;
                     }
 
                     DynamicObject.Write(writer, _instance[i], version);
@@ -461,6 +472,8 @@ namespace ZenriNex.DynamicObjectsEditorPro
                     if (i % 10 == 0)
                         worker.ReportProgress((int)Math.Round((double)i / instNum * 100));
                 }
+
+                File.WriteAllBytes(fileName, ((MemoryStream)writer.BaseStream).ToArray());
             }
 
             if (_fileLocation != fileName)
@@ -473,6 +486,9 @@ namespace ZenriNex.DynamicObjectsEditorPro
 
         private void BackgroundWorkerSave_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, Properties.Resources.SavePromtTitle, MessageBoxButton.OK, MessageBoxImage.Error);
+
             if (e.Cancelled || e.Error != null)
                 UIStateChanged(State.SaveError);
             else
