@@ -42,11 +42,11 @@ namespace ZenriNex.DynamicObjectsEditorPro
             return dynamicObject;
         }
 
-        public static void Write(BinaryWriter writer, DynamicObject temp, int version)
+        public static void Write(BinaryWriter writer, DynamicObject dynamicObject, int version)
         {
-            writer.Write(temp._id);
-            writer.Write(Encoding.GetEncoding("GB2312").GetByteCount(temp._location));
-            writer.Write(Encoding.GetEncoding("GB2312").GetBytes(temp._location));
+            writer.Write(dynamicObject._id);
+            writer.Write(Encoding.GetEncoding("GB2312").GetByteCount(dynamicObject._location));
+            writer.Write(Encoding.GetEncoding("GB2312").GetBytes(dynamicObject._location));
         }
 
         public DynamicObject(int id, String location)
