@@ -10,8 +10,6 @@ namespace ZenriNex.DynamicObjectsEditorPro
         private int _id;
         private string _location;
 
-        private PropertyChangedEventHandler PropertyChangedEvent;
-
         public int Id
         {
             get { return _id; }
@@ -61,16 +59,12 @@ namespace ZenriNex.DynamicObjectsEditorPro
 
         }
 
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add { PropertyChangedEvent = (PropertyChangedEventHandler)Delegate.Combine(PropertyChangedEvent, value); }
-            remove { PropertyChangedEvent = (PropertyChangedEventHandler)Delegate.Remove(PropertyChangedEvent, value); }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
 
         protected virtual void OnPropertyChanged(string propertyName)
         {
-            if (PropertyChangedEvent != null)
-                PropertyChangedEvent(this, new PropertyChangedEventArgs(propertyName));
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }
