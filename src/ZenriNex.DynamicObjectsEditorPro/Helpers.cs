@@ -55,9 +55,7 @@ namespace ZenriNex.DynamicObjectsEditorPro
 
         static String GetAppPath()
         {
-            String str = "";
-
-            str = Path.GetFullPath(".");
+            String str = Path.GetFullPath(".");
             str = str.Replace("\\bin\\Debug", "");
             str = str.Replace("\\bin\\Release", "");
             if (!str.EndsWith("\\"))
